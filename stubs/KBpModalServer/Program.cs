@@ -36,7 +36,9 @@ namespace KBpModalServer
         private static string Show(object value)
         {
             var array = value as object[];
-            return array == null ? Convert.ToString(value) : "{" + string.Join(", ", array.Select(Show)) + "}";
+            if (array != null)
+                return "{" + string.Join(", ", array.Select(Show)) + "}";
+            return value == null ? "null" : Convert.ToString(value);
         }
 
         private void Use(string operation, string provider, params object[] args)
@@ -163,7 +165,7 @@ namespace KBpModalServer
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            fault = Message.CreateMessage(version, new FaultException(error.Message).CreateMessageFault(), null);
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Receiver"), error.Message), null);
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
 
