@@ -13,8 +13,7 @@ namespace KBpModalBD.Tests
         [Fact]
         public void ProgramLoginReturnsTheServersCodeAndOutputs()
         {
-            var modal = new KBpModal();
-            modal.Set_Appserver("localhost", server.Port.ToString());
+            var modal = server.Connect();
             Assert.Equal(0, modal.ProgramLogin(new object[] { "ana" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
             Assert.Equal("", error);
@@ -94,8 +93,7 @@ namespace KBpModalBD.Tests
         [Fact]
         public void ServerFaultBecomesCOMException()
         {
-            var modal = new KBpModal();
-            modal.Set_Appserver("localhost", server.Port.ToString());
+            var modal = server.Connect();
             Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => modal.BuscarFechaServidor()).Message);
         }
 

@@ -56,10 +56,16 @@ namespace KBpModalBD.Tests
             throw new TimeoutException($"No line '{start}' in:\n{string.Join("\n", Lines)}");
         }
 
-        public KBpModal Login(string user = "usuario")
+        public KBpModal Connect()
         {
             var modal = new KBpModal();
             modal.Set_Appserver("localhost", Port.ToString());
+            return modal;
+        }
+
+        public KBpModal Login(string user = "usuario")
+        {
+            var modal = Connect();
             modal.ProgramLogin(new object[] { user }, out _, out _);
             return modal;
         }
