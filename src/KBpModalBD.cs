@@ -318,12 +318,14 @@ namespace KBpModalBD
 
         /// <summary>
         /// Both values are kept so InicializaServer can rebuild the same channel. Any earlier
-        /// channel is replaced here without being closed.
+        /// channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((ICommunicationObject)com).Abort();
             com = new ServiceWrapper<IKBpModalWCF>(valueA, valueB).Channel;
         }
 
