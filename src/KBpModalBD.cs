@@ -286,8 +286,8 @@ namespace KBpModalBD
                  -------------------------------------------------------
                   */
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -311,7 +311,7 @@ namespace KBpModalBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
                 throw new COMException(g_Txterror);
         }
@@ -322,8 +322,8 @@ namespace KBpModalBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = valueA;
+            g_port = valueB;
             if (com != null)
                 ((ICommunicationObject)com).Abort();
             com = new ServiceWrapper<IKBpModalWCF>(valueA, valueB).Channel;
