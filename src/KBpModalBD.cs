@@ -245,7 +245,7 @@ namespace KBpModalBD
             catch (Exception genEx)
             {
                 throw new System.Runtime.InteropServices.COMException(genEx.GetType().FullName + genEx.Message);
-            };
+            }
         }
 
         /// <summary>
@@ -355,11 +355,7 @@ namespace KBpModalBD
             }
             catch (CommunicationException e)
             {
-                var c = (ICommunicationObject)com;
-                if (c.State == CommunicationState.Opened) {
-                    throw new COMException(e.Message);
-                }else
-                    throw new COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (TimeoutException e)
             {
@@ -512,8 +508,7 @@ namespace KBpModalBD
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(arrDataIN);
-                return result;
+                return com.GenerarRMT(arrDataIN);
             }
             catch (FaultException e)
             {
@@ -523,8 +518,7 @@ namespace KBpModalBD
             {
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(arrDataIN);
-                return result;
+                return com.GenerarRMT(arrDataIN);
 
             }
             catch (TimeoutException TimeoutEx)
