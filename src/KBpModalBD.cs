@@ -49,7 +49,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 // Reconnect and log in again, then retry exactly once. An exception from the retry
                 // leaves this catch unchanged; the later catch clauses do not wrap it.
@@ -105,7 +105,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_params, ref OwnerData);
@@ -148,7 +148,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, p_data);
@@ -177,7 +177,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -205,7 +205,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -233,7 +233,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -261,7 +261,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
@@ -394,7 +394,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 ret = com.Generic(dataIn, out dataOut);
@@ -422,7 +422,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.BuscarFechaServidor();
@@ -447,7 +447,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 com.ActualizarSalidas(pStCodProg);
@@ -481,7 +481,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] arrPrograma = (object[])pArrPrograma;
@@ -514,7 +514,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
@@ -543,7 +543,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
@@ -576,7 +576,7 @@ namespace KBpModalBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException CommEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
