@@ -61,7 +61,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -114,7 +114,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -155,7 +155,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -184,7 +184,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -212,7 +212,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -240,7 +240,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -268,7 +268,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -294,7 +294,7 @@ namespace KBpModalBD
         /// <summary>
         /// Text appended to the exception type name when a call times out.
         /// </summary>
-        private string Message = "Su Sesión ha expirado, por favor ingrese nuevamente";
+        private string SessionExpiredMessage = "Su Sesión ha expirado, por favor ingrese nuevamente";
 
         private void OnChannelFaulted(object sender, EventArgs e)
         {
@@ -404,7 +404,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -429,7 +429,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -454,7 +454,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -495,7 +495,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -523,7 +523,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -552,7 +552,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
@@ -588,7 +588,7 @@ namespace KBpModalBD
             }
             catch (TimeoutException TimeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception genEx)
             {
